@@ -1,0 +1,31 @@
+using RoR2;
+using UnityEngine;
+
+namespace CRClassModule
+{
+	public class ForgottenRingController : MonoBehaviour
+	{
+		public GameObject elementalRingAvailableObject;
+		private CharacterBody characterBody;
+
+		private void Start()
+		{
+			CharacterModel characterModel = base.GetComponentInParent<CharacterModel>();
+			if (characterModel)
+			{
+				this.characterBody = characterModel.body;
+			}
+		}
+
+		private void FixedUpdate()
+		{
+			if (!this.characterBody) return;
+			bool flag = !this.characterBody.HasBuff(BuffIndex.TeslaField) && !this.characterBody.HasBuff(BuffIndex.EngiShield);
+			if (flag != this.elementalRingAvailableObject.activeSelf)
+			{
+				this.elementalRingAvailableObject.SetActive(flag);
+			}
+		}
+
+	}
+}
