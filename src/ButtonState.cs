@@ -1,6 +1,5 @@
 using EntityStates;
 using RoR2;
-using RoR2.CharacterSpeech;
 using UnityEngine;
 using UnityEngine.Networking;
 using R2API.Networking;

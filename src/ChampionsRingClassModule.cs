@@ -8,19 +8,15 @@ using R2API.Networking.Interfaces;
 using R2API.Utils;
 using RoR2;
 using RoR2.Orbs;
-using RoR2.Projectile;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using RoR2.Skills;
-using RoR2.UI;
 using HG;
-using RoR2.ConVar;
 
 namespace CRClassModule
 {
