@@ -14,7 +14,7 @@ namespace UnityEngine
 		static int nextID;
 		readonly int id = ++nextID;
 		internal bool destroyed;
-		public string name;
+		public virtual string name { get; set; }
 
 		public int GetInstanceID() => id;
 		public override string ToString() => name + " (" + GetType().Name + ")";
@@ -134,6 +134,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		public GameObject gameObject;
+		public override string name { get => gameObject.name; set => gameObject.name = value; }
 		public Transform transform => gameObject.transform;
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 
