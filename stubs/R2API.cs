@@ -144,8 +144,7 @@ namespace R2API.Networking
 {
 	public enum NetworkDestination
 	{
-		Clients = 1,
-		Server = 2
+		Server
 	}
 
 	public static class NetworkingAPI
@@ -163,7 +162,7 @@ namespace R2API.Networking
 			INetMessage received = (INetMessage)Activator.CreateInstance(message.GetType());
 			received.Deserialize(new NetworkReader(writer.stream.ToArray()));
 			bool wasActive = NetworkServer.active;
-			NetworkServer.active = destination == NetworkDestination.Server;
+			NetworkServer.active = true;
 			try
 			{
 				received.OnReceived();

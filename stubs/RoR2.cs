@@ -403,7 +403,7 @@ namespace RoR2
 	{
 		public GameObject attacker;
 		public float damage, procCoefficient = 1f;
-		public bool crit, rejected;
+		public bool rejected;
 		public ProcChainMask procChainMask;
 		public DamageColorIndex damageColorIndex;
 		public Vector3 position, force;

@@ -193,12 +193,7 @@ namespace UnityEngine
 		public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled = true;
-	}
-
-	public class MonoBehaviour : Behaviour
+	public class MonoBehaviour : Component
 	{
 		internal bool started;
 
@@ -233,7 +228,7 @@ namespace UnityEngine
 			foreach (GameObject g in GameObject.scene.Where(g => !g.persistent && g.transform.parent == null).ToList()) Object.Destroy(g);
 		}
 
-		static List<MonoBehaviour> Live() => GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(m => m && m.enabled).ToList();
+		static List<MonoBehaviour> Live() => GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(m => m).ToList();
 
 		static void Call(MonoBehaviour m, string method)
 		{
@@ -323,13 +318,7 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static readonly List<string> log = new List<string>();
-
-		public static void Log(object message)
-		{
-			log.Add(message?.ToString());
-			Console.WriteLine(message);
-		}
+		public static void Log(object message) => Console.WriteLine(message);
 	}
 
 	public static class Time
