@@ -5,6 +5,7 @@ using System.IO;
 using BepInEx;
 using BepInEx.Bootstrap;
 using CRClassModule;
+using R2API.AssetPlus;
 using RoR2;
 using UnityEngine;
 
@@ -15,19 +16,21 @@ GameHost.LoadStage("golemplains", "MAP_GOLEMPLAINS_TITLE");
 Loop.Step();
 
 CharacterBody player = GameHost.AddPlayer("Commando");
-ItemIndex item = ChampionsRingClassModule.classes.Find(i => ItemCatalog.GetItemDef(i).name.Equals(itemName.Replace(" ", "").Replace("'", ""), StringComparison.OrdinalIgnoreCase));
-if (ItemCatalog.GetItemDef(item) == null)
+int found = ChampionsRingClassModule.classes.FindIndex(i => ItemCatalog.GetItemDef(i).name.Equals(itemName.Replace(" ", "").Replace("'", ""), StringComparison.OrdinalIgnoreCase));
+if (found < 0)
 {
 	Console.WriteLine("No class item named " + itemName + "; the class items are:");
 	ChampionsRingClassModule.classes.ForEach(i => Console.WriteLine("  " + ItemCatalog.GetItemDef(i).name));
 	return 1;
 }
-player.inventory.GiveItem(item, 1);
+player.inventory.GiveItem(ChampionsRingClassModule.classes[found], 1);
 Loop.Step();
 
 Console.WriteLine("Title:  " + Util.GetBestBodyName(player.gameObject));
 Console.WriteLine("Health: " + player.healthComponent.health + " / " + player.maxHealth);
 Console.WriteLine("Armor:  " + player.armor);
-Console.WriteLine("Skills: " + player.skillLocator.utility.skillDef.skillNameToken + ", " + player.skillLocator.special.skillDef.skillNameToken);
+Console.WriteLine("Skills: " + SkillName(player.skillLocator.utility) + ", " + SkillName(player.skillLocator.special));
 Console.WriteLine("Config: " + Path.Combine(Paths.ConfigPath, "SyneRel.ChampionsRingClassModule.cfg"));
 return 0;
+
+static string SkillName(GenericSkill skill) => Languages.tokens.TryGetValue(skill.skillDef.skillNameToken, out string text) ? text : skill.skillDef.skillNameToken;

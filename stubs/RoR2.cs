@@ -514,7 +514,9 @@ namespace RoR2
 		public static Material lunarGolemShieldMaterial = new Material(), weakMaterial = new Material(), eliteHauntedOverlayMaterial = new Material(), cloakedMaterial = new Material();
 		readonly Dictionary<ItemIndex, List<GameObject>> itemDisplays = new Dictionary<ItemIndex, List<GameObject>>();
 		public CharacterBody body;
+#pragma warning disable CS0414 // read by name, through reflection
 		int activeOverlayCount;
+#pragma warning restore CS0414
 		Material[] currentOverlays = new Material[6];
 
 		// The game refreshes the overlays every frame.
