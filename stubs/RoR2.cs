@@ -664,8 +664,8 @@ namespace RoR2
 			skills.utility = AddSkill(bodyObject, weapon, "UTILITY");
 			skills.special = AddSkill(bodyObject, weapon, "SPECIAL");
 			bodyObject.AddComponent<EquipmentSlot>().inventory = inventory;
-			AddChild(bodyObject, "HurtBox").AddComponent<HurtBox>();
-			AddChild(bodyObject, "Model").AddComponent<CharacterModel>().body = body;
+			GameAssets.Child(bodyObject, "HurtBox").AddComponent<HurtBox>();
+			GameAssets.Child(bodyObject, "Model").AddComponent<CharacterModel>().body = body;
 			body.RecalculateStats();
 			body.healthComponent.health = body.maxHealth;
 			return new SpawnResult { spawnedInstance = masterObject, success = true };
@@ -678,13 +678,6 @@ namespace RoR2
 			skill.baseSkill.skillNameToken = token;
 			skill.stateMachine = machine;
 			return skill;
-		}
-
-		static GameObject AddChild(GameObject parent, string childName)
-		{
-			GameObject child = new GameObject(childName);
-			child.transform.parent = parent.transform;
-			return child;
 		}
 	}
 
@@ -861,7 +854,7 @@ namespace RoR2
 			return prefab.MakePrefab();
 		}
 
-		static GameObject Child(GameObject parent, string childName)
+		internal static GameObject Child(GameObject parent, string childName)
 		{
 			GameObject child = new GameObject(childName);
 			child.transform.parent = parent.transform;

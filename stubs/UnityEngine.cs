@@ -228,7 +228,7 @@ namespace UnityEngine
 			foreach (GameObject g in GameObject.scene.Where(g => !g.persistent && g.transform.parent == null).ToList()) Object.Destroy(g);
 		}
 
-		static List<MonoBehaviour> Live() => GameObject.scene.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(m => m).ToList();
+		static List<MonoBehaviour> Live() => Object.FindObjectsOfType<MonoBehaviour>().Where(m => m).ToList();
 
 		static void Call(MonoBehaviour m, string method)
 		{
