@@ -17,7 +17,7 @@ namespace CRClassModule
 			CharacterBody cb = base.characterBody;
 			if (NetworkServer.active)
 			{
-				if (cb.inventory)
+				if (base.isAuthority && cb.inventory)
 				{
 					FireworkLauncher fl = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/FireworkLauncher"), cb.transform.position, Quaternion.identity).GetComponent<FireworkLauncher>();
 					fl.owner = cb.gameObject;
@@ -53,7 +53,7 @@ namespace CRClassModule
 			}
 			else
 			{
-				if(cb.inventory)
+				if(base.isAuthority && cb.inventory)
 				{
 					new ButtonNetworkMessage { gameObject = cb.gameObject }.Send(NetworkDestination.Server);
 				}
@@ -88,7 +88,7 @@ namespace CRClassModule
 
 		public void OnReceived()
 		{
-			CharacterBody cb = gameObject.GetComponent<CharacterBody>();
+			CharacterBody cb = gameObject ? gameObject.GetComponent<CharacterBody>() : null;
 			if (NetworkServer.active)
 			{
 				if (cb && cb.inventory)

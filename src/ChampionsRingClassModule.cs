@@ -1167,12 +1167,12 @@ namespace CRClassModule
             wardPrefab.transform.localScale = new Vector3(delicateRadius.Value, delicateRadius.Value, delicateRadius.Value);
             // The mushroom ward's own healing is removed. Healing is done by the FixedUpdate hook
             // instead, which heals the tracked team at delicateHealFrac.
-            Destroy(wardPrefab.GetComponent<HealingWard>());
+            DestroyImmediate(wardPrefab.GetComponent<HealingWard>());
             NetworkServer.Spawn(wardPrefab);
             Material oldWardMat = wardPrefab.transform.Find("Indicator").Find("IndicatorSphere").GetComponentInChildren<MeshRenderer>().material;
 
-            Destroy(wardPrefab.transform.Find("Indicator").Find("Spores").gameObject); //spores
-            Destroy(wardPrefab.transform.Find("Indicator").Find("HealingSymbols").gameObject); //healing
+            DestroyImmediate(wardPrefab.transform.Find("Indicator").Find("Spores").gameObject); //spores
+            DestroyImmediate(wardPrefab.transform.Find("Indicator").Find("HealingSymbols").gameObject); //healing
             oldWardMat.SetVector("_TintColor", new Vector4(0, 0.25f, 1f, 0.5f));
             // A networked clone becomes the prefab used for every ward. The temporary instance is
             // then destroyed so it does not stay in the scene.

@@ -20,7 +20,7 @@ namespace CRClassModule
 		private void FixedUpdate()
 		{
 			if (!this.characterBody) return;
-			bool flag = !this.characterBody.HasBuff(BuffIndex.TeslaField) && !this.characterBody.HasBuff(BuffIndex.EngiShield);
+			bool flag = this.characterBody.HasBuff((BuffIndex)61);
 			if (flag != this.elementalRingAvailableObject.activeSelf)
 			{
 				this.elementalRingAvailableObject.SetActive(flag);

@@ -26,9 +26,7 @@ namespace RoR2
 
 	public enum BuffIndex
 	{
-		None = -1,
-		TeslaField = 20,
-		EngiShield = 21
+		None = -1
 	}
 
 	public enum EquipmentIndex
@@ -218,6 +216,9 @@ namespace RoR2
 			public CharacterBody body;
 			public int stack;
 		}
+
+		// True where this machine owns the body; the host clears it on a remote player's body.
+		public bool hasEffectiveAuthority = true;
 
 		class TimedBuff
 		{
@@ -956,6 +957,7 @@ namespace EntityStates
 	{
 		protected internal RoR2.EntityStateMachine outer;
 		protected RoR2.CharacterBody characterBody => outer.GetComponent<RoR2.CharacterBody>();
+		protected bool isAuthority => characterBody.hasEffectiveAuthority;
 		public virtual void OnEnter()
 		{
 		}

@@ -27,7 +27,18 @@ namespace UnityEngine
 			return (T)(Object)clone;
 		}
 
-		public static void Destroy(Object obj)
+		static readonly List<Object> pending = new List<Object>();
+
+		// As in Unity, Destroy takes the object away at the end of the frame; until then it is whole.
+		public static void Destroy(Object obj) => pending.Add(obj);
+
+		internal static void DestroyPending()
+		{
+			foreach (Object obj in pending.ToList()) DestroyImmediate(obj);
+			pending.Clear();
+		}
+
+		public static void DestroyImmediate(Object obj)
 		{
 			if (obj is Component c)
 			{
@@ -219,13 +230,14 @@ namespace UnityEngine
 					Call(m, "Start");
 				}
 				foreach (MonoBehaviour m in Live()) Call(m, "FixedUpdate");
+				Object.DestroyPending();
 			}
 		}
 
 		// A new stage: every object that is not kept across loads leaves the scene.
 		public static void Clear()
 		{
-			foreach (GameObject g in GameObject.scene.Where(g => !g.persistent && g.transform.parent == null).ToList()) Object.Destroy(g);
+			foreach (GameObject g in GameObject.scene.Where(g => !g.persistent && g.transform.parent == null).ToList()) Object.DestroyImmediate(g);
 		}
 
 		static List<MonoBehaviour> Live() => Object.FindObjectsOfType<MonoBehaviour>().Where(m => m).ToList();

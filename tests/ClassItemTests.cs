@@ -99,6 +99,7 @@ namespace Tests
 			Assert.Equal(new[] { CharacterModel.weakMaterial }, Overlays(player));
 
 			player.inventory.RemoveItem(Mod.defenseIndex, 1);
+			Loop.Step();
 			Assert.False(ward);
 			Assert.Null(ComponentTracker.FindDesc(player.GetInstanceID(), "defenseHealingWard"));
 		}
@@ -173,6 +174,7 @@ namespace Tests
 			Assert.Equal(new[] { a, b }, ComponentTracker.FindDescList(-7, "orb"));
 
 			ComponentTracker.DestroyDesc(-7, "orb");
+			Loop.Step();
 			Assert.False(a || b);
 			Assert.True(c && d);
 			Assert.Empty(ComponentTracker.FindDescList(-7, "orb"));

@@ -75,7 +75,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void RingDisplayShowsItsAvailablePartOnlyWithoutTeslaFieldOrEngiShield()
+		public void RingDisplayShowsItsAvailablePartWhileTheBandIsReady()
 		{
 			CharacterBody player = Game.Stage();
 			player.inventory.GiveItem(Mod.bandIndex, 1);
@@ -83,17 +83,15 @@ namespace Tests
 			ForgottenRingController ring = player.GetComponentInChildren<ForgottenRingController>();
 			GameObject available = ring.elementalRingAvailableObject;
 			Assert.Same(ring.transform.Find("Available").gameObject, available);
-			Assert.True(available.activeSelf);
+			Assert.False(available.activeSelf);
 
-			foreach (BuffIndex buff in new[] { BuffIndex.TeslaField, BuffIndex.EngiShield })
-			{
-				player.AddBuff(buff);
-				Loop.Step();
-				Assert.False(available.activeSelf);
-				player.RemoveBuff(buff);
-				Loop.Step();
-				Assert.True(available.activeSelf);
-			}
+			player.AddBuff((BuffIndex)61);
+			Loop.Step();
+			Assert.True(available.activeSelf);
+			player.RemoveBuff((BuffIndex)61);
+			player.AddTimedBuff((BuffIndex)62, 1f);
+			Loop.Step();
+			Assert.False(available.activeSelf);
 		}
 
 		[Fact]
@@ -141,6 +139,15 @@ namespace Tests
 				Loop.Step();
 			});
 			Assert.False(NetworkServer.active);
+
+			// The state as replicated to the server and to another client launches and asks for nothing more.
+			player.hasEffectiveAuthority = false;
+			foreach (bool server in new[] { true, false })
+			{
+				NetworkServer.active = server;
+				player.skillLocator.special.ExecuteIfReady();
+				Loop.Step();
+			}
 			Assert.Single(Object.FindObjectsOfType<FireworkLauncher>());
 			CharacterMaster squid = Object.FindObjectsOfType<CharacterMaster>().Single(m => m.name == "SquidTurretMaster");
 			Assert.Equal(30, squid.inventory.GetItemCount(ItemIndex.MoreMissile));
