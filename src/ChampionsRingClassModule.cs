@@ -395,18 +395,18 @@ namespace CRClassModule
 
             On.RoR2.ShopTerminalBehavior.SetPickupIndex += (orig, self, index, hidden) =>
             {
-                // Despite its name, reroll is true when the index is not a class item, and that is
-                // the case where orig runs and accepts it.
-                bool reroll = true;
+                // accept stays true when the index is not a class item, and then orig runs and
+                // takes it.
+                bool accept = true;
                 for (int i = 0; i < classes.Count; i++)
                 {
                     if (classes[i] == index.itemIndex)
                     {
-                        reroll = false;
+                        accept = false;
                         break;
                     }
                 }
-                if (reroll)
+                if (accept)
                 {
                     orig(self, index, hidden);
                 }
@@ -842,7 +842,7 @@ namespace CRClassModule
                     if (self.body.inventory.currentEquipmentIndex == inquisitorEquipIndex)
 
                     {
-                        Material edificeShader = Resources.Load<Material>("@ChampionsRingClassModule:Assets/Import/Elites/Inquisitor/InquisitorEliteShader.mat");
+                        Material inquisitorShader = Resources.Load<Material>("@ChampionsRingClassModule:Assets/Import/Elites/Inquisitor/InquisitorEliteShader.mat");
                         int count = self.GetFieldValue<int>("activeOverlayCount");
                         // Six is treated as the overlay capacity. Past that, further overlays are
                         // skipped rather than written out of range.
@@ -850,7 +850,7 @@ namespace CRClassModule
                         {
                             Material[] overlay = self.GetFieldValue<Material[]>("currentOverlays");
                             self.SetFieldValue<int>("activeOverlayCount", count + 1);
-                            overlay[count] = edificeShader;
+                            overlay[count] = inquisitorShader;
                             self.SetFieldValue<Material[]>("currentOverlays", overlay);
                         }
                     }
@@ -1216,7 +1216,7 @@ namespace CRClassModule
         /// </summary>
         public void EliteInitInquisitor()
         {
-            EquipmentDef Elitify = new EquipmentDef
+            EquipmentDef inquisitorEquipDef = new EquipmentDef
             {
                 name = "AffixHunter",
                 cooldown = 10f,
@@ -1232,7 +1232,7 @@ namespace CRClassModule
             itemDisplayInquisitorEmblem = Resources.Load<GameObject>("@ChampionsRingClassModule:Assets/Import/Elites/Inquisitor/InquistorModel.prefab");
 
 
-            CustomEquipment inq = new CustomEquipment(Elitify, new ItemDisplayRule[0]);
+            CustomEquipment inq = new CustomEquipment(inquisitorEquipDef, new ItemDisplayRule[0]);
 
             inquisitorEquipIndex = ItemAPI.Add(inq);
 
@@ -1240,7 +1240,7 @@ namespace CRClassModule
 
             // canStack is false, so several sources give one stack, and the damage multiplier in
             // RecalculateStats applies only once.
-            SpecialEliteBuff inquisitentBuff = new SpecialEliteBuff
+            SpecialEliteBuff inquisitorBuffDef = new SpecialEliteBuff
             {
                 name = "Affix_Hunter",
                 buffColor = new Color32(0, 255, 255, 255),
@@ -1249,7 +1249,7 @@ namespace CRClassModule
                 eliteIndex = EliteIndex.None
             };
 
-            CustomBuff inquisitorBuff = new CustomBuff(inquisitentBuff);
+            CustomBuff inquisitorBuff = new CustomBuff(inquisitorBuffDef);
 
             inquisitorBuffIndex = BuffAPI.Add(inquisitorBuff);
 
@@ -1257,7 +1257,7 @@ namespace CRClassModule
 
             // The passive buff is set after the equipment is already registered, so this relies on
             // the stored def reference still being the one that is used.
-            Elitify.passiveBuff = inquisitorBuffIndex;
+            inquisitorEquipDef.passiveBuff = inquisitorBuffIndex;
 
             Languages.AddToken("EQUIP_INQUISITOR_DESC", "The mark of the hunters. Beware their power.");
             Languages.AddToken("EQUIP_INQUISITOR_NAME", "Inquisitor's Mark");
@@ -1276,7 +1276,7 @@ namespace CRClassModule
         {
             // This buff can stack, and each stack adds rewardPower flat damage in
             // RecalculateStats. Two stacks at the default add 40.
-            SpecialEliteBuff inquisitentBuff = new SpecialEliteBuff
+            SpecialEliteBuff rewardBuffDef = new SpecialEliteBuff
             {
                 name = "Heratic's Bounty",
                 buffColor = new Color32(200, 0, 255, 255),
@@ -1285,7 +1285,7 @@ namespace CRClassModule
                 eliteIndex = EliteIndex.None
             };
 
-            CustomBuff rewardBuff = new CustomBuff(inquisitentBuff);
+            CustomBuff rewardBuff = new CustomBuff(rewardBuffDef);
 
             // This must run before any death or recalculation hook reads rewardBuffIndex. Awake
             // calls it before play begins.

@@ -20,10 +20,10 @@ namespace CRClassModule
 		private void FixedUpdate()
 		{
 			if (!this.characterBody) return;
-			bool flag = this.characterBody.HasBuff((BuffIndex)61);
-			if (flag != this.elementalRingAvailableObject.activeSelf)
+			bool available = this.characterBody.HasBuff((BuffIndex)61);
+			if (available != this.elementalRingAvailableObject.activeSelf)
 			{
-				this.elementalRingAvailableObject.SetActive(flag);
+				this.elementalRingAvailableObject.SetActive(available);
 			}
 		}
 
