@@ -430,7 +430,6 @@ namespace CRClassModule
             {
                 orig(self, damageReport);
                 CharacterBody victim = damageReport.victimBody;
-                CharacterMaster victimMaster = damageReport.victimMaster;
                 CharacterMaster attacker = damageReport.attackerMaster;
                 // The reward goes to any attacker with a master that kills an inquisitor. Only the
                 // bounty buff needs the emblem.
@@ -482,8 +481,7 @@ namespace CRClassModule
                         self.healthComponent.health = old_hp;
                         self.healthComponent.shield = old_shield;
                         self.healthComponent.barrier = old_barrier;
-                        float heals;
-                        heals = self.inventory.GetItemCount((ItemIndex)92); //bear
+                        float heals = self.inventory.GetItemCount((ItemIndex)92); //bear
                         heals += self.inventory.GetItemCount((ItemIndex)93); //predatory
                         // Feathers and scythes count as half a heal each. The division is integer
                         // division, so one item adds 0 and three items add 1.
@@ -516,24 +514,24 @@ namespace CRClassModule
                             // The defaults of base 2 with no item 29 and one item 49 give shield =
                             // 2-1+0+1*(2/2) = 2.
                             self.SetPropertyValue<float>("maxHealth", 1f);
-                            self.SetPropertyValue<float>("maxShield", (float)(senselessBaseHP.Value - 1 +
+                            self.SetPropertyValue<float>("maxShield", senselessBaseHP.Value - 1 +
                                 self.inventory.GetItemCount((ItemIndex)29)
-                                + self.inventory.GetItemCount((ItemIndex)49) * (senselessBaseHP.Value / 2)));
+                                + self.inventory.GetItemCount((ItemIndex)49) * (senselessBaseHP.Value / 2));
                         }
                         else if (self.HasBuff((BuffIndex)28)) //golden gun
                         {
                             // Here health and shield each take half of base plus half of heals,
                             // both as integers, and shield also gets item 29. With base 2 and
                             // heals 3 that is 1+1 = 2 health and 1+1+0 = 2 shield.
-                            self.SetPropertyValue<float>("maxHealth", (float)((senselessBaseHP.Value / 2) + (int)(heals / 2)));
-                            self.SetPropertyValue<float>("maxShield", (float)((senselessBaseHP.Value / 2) + (int)(heals / 2) + self.inventory.GetItemCount((ItemIndex)29)));
+                            self.SetPropertyValue<float>("maxHealth", (senselessBaseHP.Value / 2) + (int)(heals / 2));
+                            self.SetPropertyValue<float>("maxShield", (senselessBaseHP.Value / 2) + (int)(heals / 2) + self.inventory.GetItemCount((ItemIndex)29));
                         }
                         else
                         {
                             // This is the default branch. Max health is base plus whole heals, for
                             // example 2+1 = 3, and max shield is just the count of item 29.
-                            self.SetPropertyValue<float>("maxHealth", (float)(senselessBaseHP.Value + (int)heals));
-                            self.SetPropertyValue<float>("maxShield", (float)self.inventory.GetItemCount((ItemIndex)29));
+                            self.SetPropertyValue<float>("maxHealth", senselessBaseHP.Value + (int)heals);
+                            self.SetPropertyValue<float>("maxShield", self.inventory.GetItemCount((ItemIndex)29));
                         }
                         if (self.HasBuff((BuffIndex)31)) //rose buckler
                         {
@@ -564,16 +562,15 @@ namespace CRClassModule
 
                         // Armor is set outright to the configured value, not added, so all armor
                         // from other sources is discarded.
-                        self.SetPropertyValue<float>("armor", (float)(delicateArmor.Value));
+                        self.SetPropertyValue<float>("armor", delicateArmor.Value);
                         //healing circle
                         if (ComponentTracker.FindDesc(self.GetInstanceID(), "defenseHealingWard") == null)
                         {
 
-                            GameObject wardPrefabInstance;
                             // There is one ward per body, keyed on the body's instance ID in
                             // ComponentTracker. The FindDesc null check stops each recalculation
                             // from spawning another ward.
-                            wardPrefabInstance = Instantiate(defensePrefab, self.footPosition, Quaternion.identity);
+                            GameObject wardPrefabInstance = Instantiate(defensePrefab, self.footPosition, Quaternion.identity);
 
                             wardPrefabInstance.GetComponent<TeamFilter>().teamIndex = self.teamComponent.teamIndex;
 

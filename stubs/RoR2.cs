@@ -414,12 +414,11 @@ namespace RoR2
 	public class DamageReport
 	{
 		public CharacterBody victimBody;
-		public CharacterMaster victimMaster, attackerMaster;
+		public CharacterMaster attackerMaster;
 
 		public DamageReport(DamageInfo damageInfo, HealthComponent victim)
 		{
 			victimBody = victim.body;
-			victimMaster = victimBody.master;
 			CharacterBody attacker = damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
 			attackerMaster = attacker ? attacker.master : null;
 		}
