@@ -8,7 +8,7 @@ using Mod = CRClassModule.ChampionsRingClassModule;
 
 namespace Tests
 {
-	// J6-J8, J14: Senseless Shield, Delicate Defense, Distorted Dagger and the ComponentTracker.
+	// Senseless Shield, Delicate Defense, Distorted Dagger and the ComponentTracker.
 	public class ClassItemTests
 	{
 		static Material[] Overlays(CharacterBody body)

@@ -7,7 +7,7 @@ using Mod = CRClassModule.ChampionsRingClassModule;
 
 namespace Tests
 {
-	// J2-J5: one class at a time, no class items from chests or shops, class titles.
+	// One class at a time, no class items from chests or shops, class titles.
 	public class ClassRuleTests
 	{
 		[Fact]

@@ -10,7 +10,7 @@ using Mod = CRClassModule.ChampionsRingClassModule;
 
 namespace Tests
 {
-	// J11, J13: Heretic's Emblem and the Inquisitor, the class picker cubes.
+	// Heretic's Emblem and the Inquisitor, the class picker cubes.
 	public class EmblemTests
 	{
 		static void Kill(CharacterBody killer, CharacterBody victim) => victim.healthComponent.TakeDamage(new DamageInfo { attacker = killer.gameObject, damage = 100000f });

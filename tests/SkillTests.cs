@@ -11,7 +11,7 @@ using Mod = CRClassModule.ChampionsRingClassModule;
 
 namespace Tests
 {
-	// J9, J10, J12: Forgotten Band, Aimless Automation and Catalyst of the Crushed.
+	// Forgotten Band, Aimless Automation and Catalyst of the Crushed.
 	public class SkillTests
 	{
 		static void Hit(CharacterBody attacker, CharacterBody victim, float damage, DamageColorIndex color = DamageColorIndex.Default, bool bandProc = false)
