@@ -34,7 +34,7 @@ namespace UnityEngine
 
 		internal static void DestroyPending()
 		{
-			foreach (Object obj in pending.ToList()) DestroyImmediate(obj);
+			foreach (Object obj in pending) DestroyImmediate(obj);
 			pending.Clear();
 		}
 
